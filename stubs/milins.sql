@@ -1,0 +1,21 @@
+-- Stand-in schema of the circulation system's reader table (l_reader), with the columns Role/Reader.cs reads and no rows.
+CREATE TABLE l_reader (
+	_读者条码 NVARCHAR(50) NOT NULL PRIMARY KEY,
+	_读者姓名 NVARCHAR(50) NOT NULL DEFAULT '',
+	_性别 NVARCHAR(10) NOT NULL DEFAULT '',
+	_单位名称 NVARCHAR(100) NOT NULL DEFAULT '',
+	_单位电话 NVARCHAR(50) NOT NULL DEFAULT '',
+	_证件号码 NVARCHAR(50) NOT NULL DEFAULT '',
+	_读者类型 NVARCHAR(50) NOT NULL DEFAULT '',
+	_职别 NVARCHAR(50) NOT NULL DEFAULT '',
+	_办证日期 DATETIME NOT NULL DEFAULT GETDATE(),
+	_已借册数 TINYINT NOT NULL DEFAULT 0,
+	_累借册次 SMALLINT NOT NULL DEFAULT 0,
+	_欠款金额 MONEY NOT NULL DEFAULT 0,
+	_证件状态 NVARCHAR(20) NOT NULL DEFAULT '',
+	_押金 MONEY NOT NULL DEFAULT 0,
+	_管理费 MONEY NOT NULL DEFAULT 0,
+	_证件有效期 DATETIME NOT NULL DEFAULT GETDATE(),
+	_附注 NVARCHAR(500) NULL
+);
+GO
