@@ -87,7 +87,7 @@ namespace CalvaZa.Common
 				strUnFormat=strUnFormat.Replace(">","&gt;");
 				strUnFormat=strUnFormat.Replace("'","&apos;");
 				strUnFormat=strUnFormat.Replace("\"","&quot;");
-				strUnFormat=Regex.Replace(strUnFormat,"[\\x0-\\x1F]","");
+				strUnFormat=Regex.Replace(strUnFormat,"[\\x00-\\x1F]","");
 				reValue=strUnFormat;
 			}
 			catch(System.Exception e)
@@ -110,7 +110,7 @@ namespace CalvaZa.Common
 				strUnFormat=strUnFormat.Replace("&gt;",">");
 				strUnFormat=strUnFormat.Replace("&apos;","'");
 				strUnFormat=strUnFormat.Replace("&quot;","\"");
-				strUnFormat=Regex.Replace(strUnFormat,"[\\x0-\\x1F]","");
+				strUnFormat=Regex.Replace(strUnFormat,"[\\x00-\\x1F]","");
 				reValue=strUnFormat;
 			}
 			catch(System.Exception e)
