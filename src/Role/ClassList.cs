@@ -161,9 +161,9 @@ namespace CalvaZa.Role
                 }
 
 
-				// This reads by UID while the constructor reads by ID; Rows[0] below throws when
-				// the query returns no row, which lands in the catch and returns false.
-				string strSelectSQL = "SELECT * FROM Role_Class WHERE UID=" + l_ID;
+				// Rows[0] below throws when the query returns no row, which lands in the catch
+				// and returns false.
+				string strSelectSQL = "SELECT * FROM Role_Class WHERE ID=" + l_ID;
 				SqlDataAdapter sqlDA = new SqlDataAdapter(strSelectSQL,connectionString);
 				// The command builder derives the UPDATE from this SELECT, so the table needs a
 				// primary key or unique column in the result; brackets quote column names such as
@@ -210,7 +210,7 @@ namespace CalvaZa.Role
                     connectionString = CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"];
                 }
 
-                string strSQL = "DELETE FROM Role_Class WHERE UID=" + l_ID;
+                string strSQL = "DELETE FROM Role_Class WHERE ID=" + l_ID;
 				CalvaZa.Common.SqlHelper.ExecuteNonQuery(connectionString,CommandType.Text,strSQL);
                 return true;
             }

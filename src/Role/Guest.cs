@@ -155,6 +155,7 @@ namespace CalvaZa.Role
                 {
                     // These casts need UserID, ArriveTime and ServiceTime to be non-null in the
                     // row.
+                    l_ID = pGuestID;
                     l_UserID = (int)objResult["UserID"];
                     l_ClientIP = objResult["ClientIP"].ToString();
                     l_Browser = objResult["Browser"].ToString();

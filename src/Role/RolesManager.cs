@@ -25,11 +25,11 @@ namespace CalvaZa.Role
             try
             {
                 Collection _Group = new Collection();
-                string _strSql = "SELECT Identifier From PrivilegeGroup";
+                string _strSql = "SELECT ID From Role_PrivilegeGroup";
                 SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
-                    PrivilegeGroup Group = new PrivilegeGroup((int)_objReader["Identifier"]);
+                    PrivilegeGroup Group = new PrivilegeGroup((int)_objReader["ID"]);
                     // A group whose ID reads back as 0 is left out.
                     if (Group.ID != 0)
                     {
@@ -59,7 +59,7 @@ namespace CalvaZa.Role
             try
             {
                 Collection _Institutions = new Collection();
-                string _strSql = "SELECT [ID] From Institution";
+                string _strSql = "SELECT [ID] From Role_Institution";
                 SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
@@ -90,11 +90,11 @@ namespace CalvaZa.Role
             try
             {
                 Collection _Staffs = new Collection();
-                string _strSql = "SELECT StaffID From Staff";
+                string _strSql = "SELECT ID From Role_Staff";
                 SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
-                    Staff Group = new Staff((int)_objReader["StaffID"], "");
+                    Staff Group = new Staff((int)_objReader["ID"], "");
                     if (Group.ID > 0)
                     {
                         _Staffs.Add(Group, Group.StaffName);

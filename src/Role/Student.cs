@@ -172,9 +172,8 @@ namespace CalvaZa.Role
 					dr.Close();
 				}
 
-                // Reads by UID while the constructor uses ID; Rows[0] throws when the query
-                // returns nothing, and Save returns false.
-                string strSelectSQL = "SELECT * FROM Role_Student WHERE UID=" +  l_ID;
+                // Rows[0] throws when the query returns nothing, and Save returns false.
+                string strSelectSQL = "SELECT * FROM Role_Student WHERE ID=" +  l_ID;
 				SqlDataAdapter sqlDA = new SqlDataAdapter(strSelectSQL,connectionString);
 				SqlCommandBuilder sqlCB = new SqlCommandBuilder(sqlDA);
 				sqlCB.QuotePrefix = @"[";
@@ -216,7 +215,7 @@ namespace CalvaZa.Role
                 }
 
 				// Runs even for ID 0 and reports true whether or not a row was removed.
-				string strSQL = "DELETE FROM Role_Student WHERE UID="+l_ID;
+				string strSQL = "DELETE FROM Role_Student WHERE ID="+l_ID;
 				CalvaZa.Common.SqlHelper.ExecuteNonQuery(connectionString,CommandType.Text,strSQL);
                 return true;
             }

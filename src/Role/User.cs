@@ -927,7 +927,7 @@ namespace CalvaZa.Role
 								this.Save(connectionString);
 								blnSuccess = true;
 							} else {
-								l_ErrorInfo = "您所指定的借书证号已经被其他用户使用，升级失败，如果是其他用户冒用您的借书证号，请及时向管理员举报。";
+								l_ErrorInfo = "您所提供的借书证号与读者姓名不匹配，升级操作被拒绝。";
 							}
 						}
 					}

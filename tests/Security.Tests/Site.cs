@@ -72,3 +72,19 @@ namespace Security.Tests
 		}
 	}
 }
+
+namespace Security.Tests
+{
+	public static class Circulation
+	{
+		/// <summary>Adds a reader to the circulation system's table and returns the barcode.</summary>
+		public static string AddReader(string name)
+		{
+			string barcode = Site.Unique("R");
+			SqlHelper.ExecuteNonQuery(Site.Catalog("Milins"), CommandType.Text,
+				"INSERT INTO l_reader(_读者条码,_读者姓名,_性别,_单位名称,_已借册数,_累借册次,_欠款金额,_证件状态,_押金,_附注) VALUES(@b,@n,'男','一系',2,15,1.5,'正常',100,NULL)",
+				new SqlParameter("@b", barcode), new SqlParameter("@n", name));
+			return barcode;
+		}
+	}
+}
