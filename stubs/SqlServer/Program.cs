@@ -79,7 +79,7 @@ static class Catalogs
         connection.CreateFunction("DATEADD", (string part, long n, string date) => Dates.Format(Dates.Add(part, n, Dates.Parse(date))));
         using (var pragma = connection.CreateCommand())
         {
-            pragma.CommandText = "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=10000;";
+            pragma.CommandText = "PRAGMA journal_mode=WAL; PRAGMA synchronous=OFF; PRAGMA busy_timeout=10000;";
             pragma.ExecuteNonQuery();
         }
         return connection;
@@ -581,6 +581,7 @@ class Session
     public Session(TcpClient client)
     {
         this.client = client;
+        client.NoDelay = true;
         stream = client.GetStream();
     }
 
@@ -660,9 +661,15 @@ class Session
         {
             int n = Math.Min(max, data.Length - offset);
             bool last = offset + n >= data.Length;
-            byte[] header = { 0x04, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0x34, packetId++, 0 };
-            stream.Write(header, 0, 8);
-            stream.Write(data, offset, n);
+            var packet = new byte[n + 8];
+            packet[0] = 0x04;
+            packet[1] = (byte)(last ? 1 : 0);
+            packet[2] = (byte)((n + 8) >> 8);
+            packet[3] = (byte)(n + 8);
+            packet[5] = 0x34;
+            packet[6] = packetId++;
+            Array.Copy(data, offset, packet, 8, n);
+            stream.Write(packet, 0, packet.Length);
             offset += n;
         } while (offset < data.Length);
     }
