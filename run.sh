@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 PORT=14333
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
-build() { dotnet build "$1" -c Release -nologo -v q -clp:ErrorsOnly || exit 1; }
+build() { dotnet build "$1" -c Release -nologo -v q "-clp:ErrorsOnly;NoSummary" || exit 1; }
 
 build stubs/SqlServer/SqlServer.csproj
 rm -rf .data
