@@ -21,8 +21,7 @@ namespace CalvaZa.Common
 		/// </summary>
 		public static string ReadSetting(NameValueCollection settings, string key, string defaultValue)
 		{
-			string value = settings == null ? null : settings[key];
-			return value == null ? defaultValue : value;
+			return settings[key] ?? defaultValue;
 		}
 	}
 }

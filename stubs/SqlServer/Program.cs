@@ -202,12 +202,10 @@ static class Dates
         {
             case "year": case "yy": case "yyyy": return date.AddYears((int)n);
             case "month": case "mm": case "m": return date.AddMonths((int)n);
-            case "week": case "wk": case "ww": return date.AddDays(7 * n);
-            case "day": case "dd": case "d": case "dayofyear": case "dy": case "y": return date.AddDays(n);
+            case "day": case "dd": case "d": return date.AddDays(n);
             case "hour": case "hh": return date.AddHours(n);
             case "minute": case "mi": case "n": return date.AddMinutes(n);
             case "second": case "ss": case "s": return date.AddSeconds(n);
-            case "millisecond": case "ms": return date.AddMilliseconds(n);
             default: throw new TdsException(155, "'" + part + "' is not a recognized dateadd option.", 15);
         }
     }
@@ -294,38 +292,21 @@ class TdsReader
         return all.ToArray();
     }
 
-    /// <summary>Reads one parameter's TYPE_INFO and value; gives the value as SQLite takes it.</summary>
+    /// <summary>Reads one parameter's TYPE_INFO and value (the types SqlClient sends for string, int,
+    /// long, short, byte, bool, DateTime, decimal and byte[]); gives the value as SQLite takes it.</summary>
     public object TypedValue()
     {
         byte type = Byte();
         switch (type)
         {
-            case 0x1F: return null;
-            case 0x30: return (long)Byte();
-            case 0x32: return (long)Byte();
-            case 0x34: return (long)BitConverter.ToInt16(Bytes(2), 0);
-            case 0x38: return (long)Int();
-            case 0x7F: return Long();
-            case 0x3E: return BitConverter.ToDouble(Bytes(8), 0);
-            case 0x3B: return (double)BitConverter.ToSingle(Bytes(4), 0);
-            case 0x3C: return Money(8);
-            case 0x7A: return Money(4);
-            case 0x3D: return DateTimeValue(8);
-            case 0x3A: return DateTimeValue(4);
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
+            case 0x26: case 0x68: case 0x6F:
             {
                 Byte();
                 int len = Byte();
                 if (len == 0) return null;
-                switch (type)
-                {
-                    case 0x26: return len == 1 ? Byte() : len == 2 ? BitConverter.ToInt16(Bytes(2), 0) : len == 4 ? Int() : Long();
-                    case 0x68: return Byte() != 0 ? 1L : 0L;
-                    case 0x6D: return len == 4 ? BitConverter.ToSingle(Bytes(4), 0) : BitConverter.ToDouble(Bytes(8), 0);
-                    case 0x6E: return Money(len);
-                    case 0x6F: return DateTimeValue(len);
-                    default: return new Guid(Bytes(16)).ToString();
-                }
+                if (type == 0x68) return Byte() != 0 ? 1L : 0L;
+                if (type == 0x6F) return Dates.Format(Dates.FromTds(Int(), UInt()));
+                return len == 1 ? Byte() : len == 2 ? BitConverter.ToInt16(Bytes(2), 0) : len == 4 ? Int() : Long();
             }
             case 0x6A: case 0x6C:
             {
@@ -339,11 +320,10 @@ class TdsReader
                 decimal value = (decimal)magnitude / (decimal)BigInteger.Pow(10, scale);
                 return (double)(positive ? value : -value);
             }
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
+            case 0xE7: case 0xA7: case 0xA5:
             {
                 int maxLength = UShort();
-                bool text = type != 0xA5 && type != 0xAD;
-                if (text) Bytes(5);
+                if (type != 0xA5) Bytes(5);
                 byte[] raw;
                 if (maxLength == 0xFFFF) raw = Plp();
                 else
@@ -351,60 +331,12 @@ class TdsReader
                     int len = UShort();
                     raw = len == 0xFFFF ? null : Bytes(len);
                 }
-                return raw == null ? null : !text ? raw : Decode(type, raw);
-            }
-            case 0x63: case 0x23: case 0x22:
-            {
-                Int();
-                if (type != 0x22) Bytes(5);
-                int len = Int();
-                if (len == -1) return null;
-                byte[] raw = Bytes(len);
-                return type == 0x22 ? raw : Decode(type, raw);
-            }
-            case 0x28:
-            {
-                int len = Byte();
-                return len == 0 ? null : Dates.Format(new DateTime(1, 1, 1).AddDays(Day3()));
-            }
-            case 0x2A:
-            {
-                int scale = Byte();
-                int len = Byte();
-                if (len == 0) return null;
-                byte[] time = Bytes(len - 3);
-                var t = new byte[8];
-                Array.Copy(time, t, time.Length);
-                long units = BitConverter.ToInt64(t, 0);
-                long ticks = units * (long)Math.Pow(10, 7 - scale);
-                return Dates.Format(new DateTime(1, 1, 1).AddDays(Day3()).AddTicks(ticks));
+                if (raw == null || type == 0xA5) return raw;
+                return type == 0xE7 ? Encoding.Unicode.GetString(raw) : Encoding.GetEncoding(936).GetString(raw);
             }
             default:
                 throw new TdsException(8009, "The stand-in does not take parameters of TDS type 0x" + type.ToString("X2") + ".");
         }
-    }
-
-    int Day3() { byte[] b = Bytes(3); return b[0] | b[1] << 8 | b[2] << 16; }
-
-    static string Decode(byte type, byte[] raw) =>
-        type == 0xE7 || type == 0xEF || type == 0x63 ? Encoding.Unicode.GetString(raw) : Encoding.GetEncoding(936).GetString(raw);
-
-    double Money(int len)
-    {
-        long units = len == 4 ? Int() : ((long)Int() << 32) | UInt();
-        return (double)(units / 10000m);
-    }
-
-    string DateTimeValue(int len)
-    {
-        if (len == 4)
-        {
-            int days = UShort();
-            int minutes = UShort();
-            return Dates.Format(new DateTime(1900, 1, 1).AddDays(days).AddMinutes(minutes));
-        }
-        int d = Int();
-        return Dates.Format(Dates.FromTds(d, UInt()));
     }
 }
 
@@ -600,7 +532,6 @@ class Session
                     case 0x01: Batch(payload); break;
                     case 0x03: Rpc(payload); break;
                     case 0x0E: TransactionRequest(payload); break;
-                    case 0x06: { var w = new TdsWriter(); w.Done(0xFD, 0x20, 0, 0); Send(w); break; }
                 }
             }
         }
@@ -745,9 +676,7 @@ class Session
         var parameters = new List<KeyValuePair<string, object>>();
         while (r.More)
         {
-            byte next = r.Byte();
-            if (next == 0xFF || next == 0x80) break;
-            string name = r.Unicode(next);
+            string name = r.Unicode(r.Byte());
             r.Byte();
             parameters.Add(new KeyValuePair<string, object>(name, r.TypedValue()));
         }
@@ -777,8 +706,6 @@ class Session
                 transaction.Dispose();
                 transaction = null;
                 w.EnvChange(request == 7 ? 9 : 10, new byte[0], BitConverter.GetBytes(transactionId));
-                r.Unicode(r.Byte());
-                if (r.More && r.Byte() != 0) Begin(w);
             }
             w.Done(0xFD, 0, 0, 0);
         }
@@ -803,16 +730,12 @@ class Session
         int number = 50000;
         var m = Regex.Match(message, @"no such table: (?:\w+\.)?(\w+)");
         if (m.Success) { number = 208; message = "Invalid object name '" + m.Groups[1].Value + "'."; }
-        else if ((m = Regex.Match(message, @"no such column: ([\w.]+)")).Success) { number = 207; message = "Invalid column name '" + m.Groups[1].Value + "'."; }
-        else if (message.Contains("UNIQUE constraint")) number = 2627;
-        else if (message.Contains("NOT NULL constraint")) number = 515;
         w.Error(number, 16, message);
     }
 
     void Execute(string text, List<KeyValuePair<string, object>> parameters, bool rpc)
     {
         var w = new TdsWriter();
-        if (Environment.GetEnvironmentVariable("STANDIN_DEBUG") != null) Console.Error.WriteLine((rpc ? "RPC: " : "BATCH: ") + text);
         int doneToken = rpc ? 0xFF : 0xFD, finalStatus = 0;
         try
         {

@@ -121,6 +121,7 @@ namespace Security.Tests
 		[Fact]
 		public void EachLevelAtGroupValuesZeroOneAndTwo()
 		{
+			Site.Start();
 			GlobalData global = new GlobalData();
 			User user = Site.NewUser();
 			int[][] settings = { new[] { 0, 1, 2, 0, 1 }, new[] { 1, 2, 0, 1, 2 }, new[] { 2, 0, 1, 2, 0 } };
@@ -140,6 +141,7 @@ namespace Security.Tests
 		[Fact]
 		public void HourlyAndDailyLimitsPassAtTheLimitAndRefuseBeyondIt()
 		{
+			Site.Start();
 			GlobalData global = new GlobalData();
 			User user = Site.NewUser();
 			ProjectAclItem hourly = ProjectAclTests.NewItem(user.PrivilegeGroup, 2, 2, 2, 2, 2, 2, 0);
@@ -161,6 +163,7 @@ namespace Security.Tests
 		[Fact]
 		public void AnonymousUsersAreCountedByIpAndSignedInUsersByProject()
 		{
+			Site.Start();
 			GlobalData global = new GlobalData();
 			User anonymous = new User(0, "");
 			ProjectAclItem item = ProjectAclTests.NewItem(anonymous.PrivilegeGroup, 2, 2, 2, 2, 2, 1, 0);
