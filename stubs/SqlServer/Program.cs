@@ -26,7 +26,6 @@ static class Program
             Console.Error.WriteLine("usage: SqlServerStandIn <port> <dataFolder> [Catalog=script.sql ...]");
             return 2;
         }
-        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         int port = int.Parse(args[0], CultureInfo.InvariantCulture);
         DataDir = Path.GetFullPath(args[1]);
         Directory.CreateDirectory(DataDir);
@@ -95,7 +94,6 @@ static class Catalogs
         {
             foreach (string statement in Sql.Split(batch))
             {
-                if (Regex.IsMatch(statement, @"^SET\s", RegexOptions.IgnoreCase)) continue;
                 using var command = connection.CreateCommand();
                 command.CommandText = Sql.TranslateDdl(Sql.Translate(statement));
                 command.ExecuteNonQuery();
@@ -104,12 +102,13 @@ static class Catalogs
     }
 
     /// <summary>The declared T-SQL type of a table's column, as its CREATE TABLE gave it.</summary>
-    public static string DeclaredType(SqliteConnection connection, string table, string column)
+    public static string DeclaredType(SqliteConnection connection, SqliteTransaction transaction, string table, string column)
     {
         var types = columnTypes.GetOrAdd(connection.DataSource + "|" + table, _ =>
         {
             var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             using var command = connection.CreateCommand();
+            command.Transaction = transaction;
             command.CommandText = "SELECT name, type FROM pragma_table_info(@t)";
             command.Parameters.AddWithValue("@t", table);
             using var reader = command.ExecuteReader();
@@ -320,7 +319,7 @@ class TdsReader
                 decimal value = (decimal)magnitude / (decimal)BigInteger.Pow(10, scale);
                 return (double)(positive ? value : -value);
             }
-            case 0xE7: case 0xA7: case 0xA5:
+            case 0xE7: case 0xA5:
             {
                 int maxLength = UShort();
                 if (type != 0xA5) Bytes(5);
@@ -331,8 +330,7 @@ class TdsReader
                     int len = UShort();
                     raw = len == 0xFFFF ? null : Bytes(len);
                 }
-                if (raw == null || type == 0xA5) return raw;
-                return type == 0xE7 ? Encoding.Unicode.GetString(raw) : Encoding.GetEncoding(936).GetString(raw);
+                return raw == null || type == 0xA5 ? raw : Encoding.Unicode.GetString(raw);
             }
             default:
                 throw new TdsException(8009, "The stand-in does not take parameters of TDS type 0x" + type.ToString("X2") + ".");
@@ -446,8 +444,7 @@ class Column
             case 'B': if (!Fixed) w.Byte(1); w.Byte(Convert.ToInt64(value, inv) != 0 ? 1 : 0); break;
             case 'D':
             {
-                DateTime d = value is string s ? Dates.Parse(s) : new DateTime(1970, 1, 1).AddSeconds(Convert.ToDouble(value, inv));
-                Dates.ToTds(d, out int days, out uint ticks);
+                Dates.ToTds(Dates.Parse(Convert.ToString(value, inv)), out int days, out uint ticks);
                 if (!Fixed) w.Byte(8);
                 w.Int(days);
                 w.UInt(ticks);
@@ -822,7 +819,7 @@ class Session
             DataRow info = schema.Rows[i];
             var column = new Column { Name = reader.GetName(i) };
             string table = info["BaseTableName"] as string, baseName = info["BaseColumnName"] as string;
-            string declared = string.IsNullOrEmpty(table) || string.IsNullOrEmpty(baseName) ? null : Catalogs.DeclaredType(db, table, baseName);
+            string declared = string.IsNullOrEmpty(table) || string.IsNullOrEmpty(baseName) ? null : Catalogs.DeclaredType(db, transaction, table, baseName);
             if (declared == null)
             {
                 column.Expression = true;
