@@ -153,9 +153,9 @@ namespace CalvaZa.Role
                 SqlDataReader objResult = SqlHelper.ExecuteReader(connectionString, System.Data.CommandType.Text, strSql);
                 if (objResult.Read())
                 {
+                    l_ID = pGuestID;
                     // These casts need UserID, ArriveTime and ServiceTime to be non-null in the
                     // row.
-                    l_ID = pGuestID;
                     l_UserID = (int)objResult["UserID"];
                     l_ClientIP = objResult["ClientIP"].ToString();
                     l_Browser = objResult["Browser"].ToString();
