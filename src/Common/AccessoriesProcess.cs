@@ -197,7 +197,7 @@ namespace CalvaZa.Common
 			{
 				if(oFileUpload.HasFile)
 				{
-					byte[] fileContent=new byte[oFileUpload.PostedFile.InputStream.Length+1];										
+					byte[] fileContent=new byte[oFileUpload.PostedFile.InputStream.Length];										
 					
 					oFileUpload.PostedFile.InputStream.Read(fileContent,0,(int)oFileUpload.PostedFile.InputStream.Length);
 
@@ -237,7 +237,7 @@ namespace CalvaZa.Common
 		{
 			try
 			{
-				byte[] fileContent=new byte[oFileUpload.InputStream.Length+1];
+				byte[] fileContent=new byte[oFileUpload.InputStream.Length];
 				oFileUpload.InputStream.Read(fileContent,0,(int)oFileUpload.InputStream.Length);					
 
 				string strSQL="SELECT * FROM Common_Accessories WHERE ItemID="+intItemID;

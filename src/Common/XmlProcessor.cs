@@ -105,11 +105,11 @@ namespace CalvaZa.Common
 			string reValue="";
 			try
 			{
-				strUnFormat=strUnFormat.Replace("&amp;","&");
 				strUnFormat=strUnFormat.Replace("&lt;","<");
 				strUnFormat=strUnFormat.Replace("&gt;",">");
 				strUnFormat=strUnFormat.Replace("&apos;","'");
 				strUnFormat=strUnFormat.Replace("&quot;","\"");
+				strUnFormat=strUnFormat.Replace("&amp;","&");
 				strUnFormat=Regex.Replace(strUnFormat,"[\\x00-\\x1F]","");
 				reValue=strUnFormat;
 			}

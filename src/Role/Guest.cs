@@ -172,6 +172,7 @@ namespace CalvaZa.Role
                     l_ArriveTime = DateTime.Now;
                     l_ServiceTime = 0;
                 }
+                objResult.Close();
             }
             catch (Exception ex)
             {

@@ -207,6 +207,9 @@ namespace CalvaZa.Role
 				//删除本单位
 				SQLStr="DELETE FROM Role_Institution WHERE ID="+l_ID;
 				SqlHelper.ExecuteNonQuery(connectionString,System.Data.CommandType.Text,SQLStr);
+				//后续同级单位顺序数前移一位
+				SQLStr="UPDATE Role_Institution SET NodeIndex=NodeIndex-1 WHERE ParentID=@ParentID AND NodeIndex>@NodeIndex";
+				SqlHelper.ExecuteNonQuery(connectionString,System.Data.CommandType.Text,SQLStr,new SqlParameter("@ParentID",l_ParentID),new SqlParameter("@NodeIndex",l_NodeIndex));
 
 				return true;
 			}

@@ -652,6 +652,7 @@ namespace CalvaZa.Role
 				Dt.Rows[0]["Contribute"] = l_Contribute;
 				Dt.Rows[0]["DemeritPoint"] = l_DemeritPoint;
 				Dt.Rows[0]["Contribute"] = l_Contribute;
+				Dt.Rows[0]["RegistIp"] = l_RegistIp;
 				Dt.Rows[0]["TipQuestion"] = l_TipQuestion;
 				Dt.Rows[0]["TipAnswer"] = l_TipAnswer;
 				Dt.Rows[0]["IsLocked"] = l_IsLocked;
@@ -751,7 +752,8 @@ namespace CalvaZa.Role
 				}
 				
 				//检查用户IP是否被列入黑名单
-				if (ACL.ACL2SiteCheckor.CheckCustomerInBlackIp(pIp)) {
+				l_IsDeniedIP = ACL.ACL2SiteCheckor.CheckCustomerInBlackIp(pIp);
+				if (l_IsDeniedIP) {
 					l_ErrorInfo = "用户IP已被列入黑名单，拒绝访问！";
 				} else {
 					User tmpUser = new User(pAccount, true, "");
@@ -815,6 +817,7 @@ namespace CalvaZa.Role
 				l_JobTitle = "";
 				l_JobDepartment = "";
 				l_Degree = "";
+				l_ExtreInfo = new System.Collections.Generic.Dictionary<string, string>();
 				l_ReaderID = "";
 				l_StudentID = 0;
 				l_TeacherID = 0;

@@ -63,6 +63,7 @@ namespace Security.Tests
 			string escaped = XmlProcessor.ExecFormatStringForXml("a<b>&'\"\u0001c");
 			Assert.Equal("a&lt;b&gt;&amp;&apos;&quot;c", escaped);
 			Assert.Equal("a<b>&'\"c", XmlProcessor.ExecFormatXmlToString(escaped));
+			Assert.Equal("写作 &lt; 表示小于号", XmlProcessor.ExecFormatXmlToString(XmlProcessor.ExecFormatStringForXml("写作 &lt; 表示小于号")));
 		}
 
 		[Fact]

@@ -182,6 +182,11 @@ namespace Security.Tests
 			Assert.Equal(3, IndexOf(a));
 			Assert.Equal(2, IndexOf(c));
 			Assert.True(RolesManager.GetInstitutions().Contains(root.Title));
+			// Deleting the first closes the gap, so the new first can move past the one after it.
+			Assert.True(new Institution(b.ID, "").Delete(""));
+			Assert.True(new Institution(c.ID, "").MoveDown(""));
+			Assert.Equal(1, IndexOf(a));
+			Assert.Equal(2, IndexOf(c));
 
 			Assert.True(new Institution(root.ID, "").Delete(""));
 			foreach (Institution unit in new[] { root, a, b, c, leaf }) Assert.False(RolesManager.HasInstitution(unit.ID));

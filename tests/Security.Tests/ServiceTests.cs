@@ -143,6 +143,8 @@ namespace Security.Tests
 			User user = Site.NewUser();
 			Assert.True(LogWriter.WriteLogOfLibrarianOperation(user, SysInfos.Para_Librarian_Opration_Login, "备注"));
 			Assert.Equal(1, Site.Scalar("SELECT COUNT(ID) FROM Log_Librarian WHERE Account=@a AND Operation='登录' AND Memo='备注'", new SqlParameter("@a", user.Account)));
+			DateTime logged = (DateTime)Site.Scalar("SELECT OperateTime FROM Log_Librarian WHERE Account=@a", new SqlParameter("@a", user.Account));
+			Assert.InRange(logged, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
 		}
 	}
 
@@ -250,7 +252,7 @@ namespace Security.Tests
 			Assert.Equal(".txt", stored.Extension);
 			Assert.Equal("text/plain", stored.MIME);
 			Assert.Equal(7, stored.UserID);
-			Assert.Equal("hello", Encoding.ASCII.GetString(stored.FileContent, 0, 5));
+			Assert.Equal(Encoding.ASCII.GetBytes("hello"), stored.FileContent);
 			Assert.Equal(1, AccessoriesProcessor.ExecGetCollectionOfAccessories("News", host, Site.Db).Count);
 
 			Assert.False(AccessoriesProcessor.ExecBindAccessoriesAndHost(host + 1, "Doc", id + ";DELETE FROM Role_User", Site.Db));

@@ -22,6 +22,9 @@ namespace Security.Tests
 			Assert.Equal(guest.ID, loaded.ID);
 			Assert.Equal("10.2.0.1", loaded.ClientIP);
 			Assert.Equal("Firefox", loaded.Browser);
+			// Each load gives its connection back: more loads than the pool holds all succeed.
+			string smallPool = Site.Db + ";Max Pool Size=3;Connect Timeout=1";
+			for (int i = 0; i < 5; i++) Assert.Equal("10.2.0.1", new Guest(guest.ID, smallPool).ClientIP);
 			loaded.ArriveTime = DateTime.Now.AddMinutes(-5).AddSeconds(-10);
 			loaded.Release("");
 			Assert.Equal(5, Convert.ToInt32(Site.Scalar("SELECT ServiceTime FROM Log_VisitSite WHERE ID=@id", new SqlParameter("@id", (int)guest.ID))));
@@ -36,6 +39,7 @@ namespace Security.Tests
 			User user = Site.NewUser("secret");
 			Assert.True(user.UserID > 0);
 			Assert.Equal(mySecurity.EncryptData("secret"), user.Password);
+			Assert.Equal("10.1.1.1", user.RegistIP);
 			User again = new User(0, "");
 			Assert.False(again.Register(user.Account, "x", "n", "10.1.1.1", ""));
 			Assert.Equal(SysInfos.Error_User_AccountHasExist, again.ErrorInfo);
@@ -54,8 +58,10 @@ namespace Security.Tests
 			User visitor = new User(0, "");
 			Assert.False(visitor.LogIn(user.Account, "pw", "10.9.9.5", ""));
 			Assert.Equal(SysInfos.Error_User_IpInBlackList, visitor.ErrorInfo);
+			Assert.True(visitor.IsDeniedIP);
 			Assert.False(visitor.LogIn(Site.Unique("nobody"), "pw", "10.2.0.2", ""));
 			Assert.Equal(SysInfos.Error_User_InvalidAccount, visitor.ErrorInfo);
+			Assert.False(visitor.IsDeniedIP);
 			Assert.False(visitor.LogIn(user.Account, "bad", "10.2.0.2", ""));
 			Assert.Equal(SysInfos.Error_User_ErrorPassword, visitor.ErrorInfo);
 			Assert.False(visitor.IsCertified);
@@ -73,9 +79,13 @@ namespace Security.Tests
 		public void LogOutForgetsTheUser()
 		{
 			User user = Site.NewUser("pw");
+			user.WriteExtreInfoItem("x", "1");
+			Assert.True(user.Save(""));
 			User visitor = new User(0, "");
 			Assert.True(visitor.LogIn(user.Account, "pw", "10.2.0.3", ""));
+			Assert.Equal("1", visitor.ReadExtreInfoItem("x"));
 			visitor.LogOut("");
+			Assert.Equal("", visitor.ReadExtreInfoItem("x"));
 			Assert.Equal(0, visitor.UserID);
 			Assert.Equal("", visitor.Account);
 			Assert.Equal(4, visitor.PrivilegeGroup);
