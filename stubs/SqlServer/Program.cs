@@ -3,7 +3,9 @@
 // it receives is handed to SQLite (Microsoft.Data.Sqlite). Each Initial Catalog is one SQLite file
 // in the data folder. It serves what the Security library sends and nothing more: PRELOGIN without
 // encryption, LOGIN7, SQL batches, RPC sp_executesql, transactions, FMTONLY/NO_BROWSETABLE metadata
-// for SqlCommandBuilder, and errors as SQL Server error tokens.
+// for SqlCommandBuilder, and errors as SQL Server error tokens. As under SQL Server's default collation,
+// character columns compare without regard to case; quoted date literals compared with a DATETIME
+// column are read as dates.
 // Usage: SqlServerStandIn <port> <dataFolder> [Catalog=script.sql ...]
 using System.Collections.Concurrent;
 using System.Data;
@@ -164,10 +166,30 @@ static class Sql
         return Regex.Replace(statement, @"\bDATEADD\s*\(\s*(\w+)\s*,", "DATEADD('$1',", RegexOptions.IgnoreCase);
     }
 
+    /// <summary>A quoted 'yyyyMMdd', 'yyyy-MM-dd' or 'yyyy/M/d' literal (with an optional time) compared
+    /// with a column that isDate names is read as a date, as SQL Server reads it against a DATETIME column,
+    /// and written as the stand-in stores dates.</summary>
+    public static string DateLiterals(string statement, Func<string, bool> isDate)
+    {
+        return Regex.Replace(statement,
+            @"(\w+)(\]?\s*(?:<=|>=|=|<|>)\s*)'(\d{8}|\d{4}-\d{1,2}-\d{1,2}|\d{4}/\d{1,2}/\d{1,2})((?:[ T]\d{1,2}:\d{2}(?::\d{2}(?:\.\d{1,3})?)?)?)'",
+            m =>
+            {
+                if (!isDate(m.Groups[1].Value)) return m.Value;
+                string date = Regex.Replace(m.Groups[3].Value, @"^(\d{4})(\d{2})(\d{2})$", "$1-$2-$3").Replace('/', '-');
+                if (!DateTime.TryParse(date + m.Groups[4].Value.Replace('T', ' '), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value))
+                    throw new TdsException(241, "Conversion failed when converting date and/or time from character string.");
+                return m.Groups[1].Value + m.Groups[2].Value + "'" + Dates.Format(value) + "'";
+            });
+    }
+
     public static string TranslateDdl(string statement)
     {
         statement = Regex.Replace(statement, @"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)\s+(NOT\s+NULL\s+)?PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
         statement = Regex.Replace(statement, @"\(\s*MAX\s*\)", "(-1)", RegexOptions.IgnoreCase);
+        // Character columns compare without regard to case, as under SQL Server's default collation.
+        if (Regex.IsMatch(statement, @"^CREATE\s+TABLE\b", RegexOptions.IgnoreCase))
+            statement = Regex.Replace(statement, @"\b(N?(?:VAR)?CHAR|N?TEXT)\b(\s*\(\s*-?\d+\s*\))?", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase);
         return Regex.Replace(statement, @"\bDEFAULT\s+(GETDATE\s*\(\s*\))", "DEFAULT ($1)", RegexOptions.IgnoreCase);
     }
 }
@@ -793,7 +815,7 @@ class Session
         }
         using var sqlite = db.CreateCommand();
         sqlite.Transaction = transaction;
-        sqlite.CommandText = Sql.Translate(statement);
+        sqlite.CommandText = Sql.Translate(Sql.DateLiterals(statement, IsDateColumn(statement)));
         foreach (var parameter in parameters)
         {
             if (Regex.IsMatch(statement, Regex.Escape(parameter.Key) + @"\b", RegexOptions.IgnoreCase))
@@ -847,6 +869,13 @@ class Session
             for (int i = 0; i < columns.Count; i++) columns[i].WriteValue(w, row[i]);
         }
         w.Done(doneToken, DONE_MORE | (fmtOnly ? 0 : DONE_COUNT), SELECT, rows.Count);
+    }
+
+    /// <summary>Whether a column of a table that the statement names is declared as a date.</summary>
+    Func<string, bool> IsDateColumn(string statement)
+    {
+        var tables = Regex.Matches(statement, @"\b(?:FROM|JOIN|UPDATE|INTO)\s+\[?(\w+)", RegexOptions.IgnoreCase).Select(m => m.Groups[1].Value).ToList();
+        return column => tables.Any(table => Regex.IsMatch(Catalogs.DeclaredType(db, transaction, table, column) ?? "", @"^\s*(small)?date", RegexOptions.IgnoreCase));
     }
 
     /// <summary>TABNAME and COLINFO: each column's base table, base name and key flag.</summary>

@@ -22,6 +22,7 @@ namespace Security.Tests
 		[Fact]
 		public void GroupsAreSavedAndTakeAndReleaseMembers()
 		{
+			Site.Start();
 			PrivilegeGroup admin = new PrivilegeGroup(1);
 			Assert.Equal("超级管理员", admin.Title);
 			Assert.True(admin.BuiltIn);
@@ -45,6 +46,7 @@ namespace Security.Tests
 		[Fact]
 		public void BuiltInGroupIsKeptAndDeletingAnotherMovesItsMembers()
 		{
+			Site.Start();
 			PrivilegeGroup builtIn = new PrivilegeGroup(3);
 			Assert.False(builtIn.Delete());
 			Assert.Equal(SysInfos.Error_PrivilegeGroup_DeteleBuiltInGroup, builtIn.ErrorInfo);
@@ -298,6 +300,7 @@ namespace Security.Tests
 			Assert.False(RolesManager.HasStaff(staff.ID + 1000));
 			Assert.False(RolesManager.HasPrivilegeGroup(9999));
 			Assert.True(RolesManager.HasUser(user.Account));
+			Assert.True(RolesManager.HasUser(user.Account.ToUpperInvariant()));
 			Assert.False(RolesManager.HasUser(Site.Unique("none")));
 		}
 

@@ -115,6 +115,14 @@ namespace Security.Tests
 			{
 				ErrorProcessor.sfWriteErrorLog(Thrown("数据库日志"), "");
 				Assert.Equal(1, Site.Scalar("SELECT COUNT(ID) FROM Log_Error WHERE Description LIKE '%数据库日志%'"));
+				// Limits are read as dates: only the row before 2024-06-01 goes, and none before 0:30 that day.
+				foreach (DateTime old in new[] { new DateTime(2024, 5, 31, 23, 0, 0), new DateTime(2024, 6, 1, 1, 0, 0) })
+					Site.Exec("INSERT INTO Log_Error(ErrorTime,Description) VALUES(@t,'旧')", new SqlParameter("@t", old));
+				foreach (string limit in new[] { "20240601", "2024/6/1 0:30" })
+				{
+					Assert.True(ErrorProcessor.sfClearErrorLog(limit));
+					Assert.Equal(2, Site.Scalar("SELECT COUNT(ID) FROM Log_Error"));
+				}
 				Assert.True(ErrorProcessor.sfClearErrorLog(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd")));
 				Assert.Equal(1, Site.Scalar("SELECT COUNT(ID) FROM Log_Error"));
 				Assert.True(ErrorProcessor.sfClearErrorLog(""));
