@@ -871,12 +871,11 @@ class Session
         w.Done(doneToken, DONE_MORE | (fmtOnly ? 0 : DONE_COUNT), SELECT, rows.Count);
     }
 
-    /// <summary>Whether a column of a table that the statement names is declared as a date.</summary>
-    Func<string, bool> IsDateColumn(string statement)
-    {
-        var tables = Regex.Matches(statement, @"\b(?:FROM|JOIN|UPDATE|INTO)\s+\[?(\w+)", RegexOptions.IgnoreCase).Select(m => m.Groups[1].Value).ToList();
-        return column => tables.Any(table => Regex.IsMatch(Catalogs.DeclaredType(db, transaction, table, column) ?? "", @"^\s*(small)?date", RegexOptions.IgnoreCase));
-    }
+    /// <summary>Whether a column of a table that the statement names is declared as a date.
+    /// The tables are looked up only when a date-like literal is met, not for every statement.</summary>
+    Func<string, bool> IsDateColumn(string statement) => column =>
+        Regex.Matches(statement, @"\b(?:FROM|JOIN|UPDATE|INTO)\s+\[?(\w+)", RegexOptions.IgnoreCase)
+            .Any(table => Regex.IsMatch(Catalogs.DeclaredType(db, transaction, table.Groups[1].Value, column) ?? "", @"^\s*(small)?date", RegexOptions.IgnoreCase));
 
     /// <summary>TABNAME and COLINFO: each column's base table, base name and key flag.</summary>
     static void WriteBrowseInfo(TdsWriter w, List<Column> columns)
