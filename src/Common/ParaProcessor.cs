@@ -32,12 +32,13 @@ namespace CalvaZa.Common
             // Returns "" both when the key is missing and on error, the same as a stored empty
             // value.
             string _ObjValue = "";
+            SqlDataReader objResult = null;
             try
             {
                 if (HasParameterByKey(Key))
                 {
                     string _strSql = "SELECT * FROM Parameter_udf WHERE ParaKey=@ParaKey";
-                    SqlDataReader objResult = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql,
+                    objResult = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql,
                         new SqlParameter("@ParaKey", (object)Key ?? DBNull.Value));
                     objResult.Read();
                     // If several rows share the key, the first one returned is used.
@@ -47,6 +48,7 @@ namespace CalvaZa.Common
             }
             catch (Exception Exp)
             {
+                if (objResult != null) objResult.Close();
                 ErrorProcessor.sfWriteErrorLog(Exp,"");
             }
             return _ObjValue;
@@ -80,7 +82,7 @@ namespace CalvaZa.Common
             }
             catch (Exception Exp)
             {
-                _ObjValue = Information.Err().Description;
+                _ObjValue = Exp.Message;
                 ErrorProcessor.sfWriteErrorLog(Exp,"");
             }
             return _ObjValue;

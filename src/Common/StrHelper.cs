@@ -126,15 +126,15 @@ namespace CalvaZa.Common
                 }
                 else
                 {
-                    return System.Convert.ChangeType(Microsoft.VisualBasic.VariantType.Null, typeof(String)).ToString();
+                    return "";
                 }
             }
             catch (Exception ex)
             {
                 ErrorProcessor.sfWriteErrorLog(ex, "");
-                // On failure the runtime's error description is returned as the value, not an
-                // empty string.
-                return Microsoft.VisualBasic.Information.Err().Description;
+                // On failure the exception's message is returned as the value, not an empty
+                // string.
+                return ex.Message;
             }
         }
 
@@ -206,7 +206,7 @@ namespace CalvaZa.Common
             {
                 // Line feed (0x0A) and carriage return (0x0D) are kept; tab and the other listed
                 // control characters are removed.
-                strRet = Regex.Replace(input, "[\\x00-\\x09\\x0B\\x0C\\x0E-\\x1B]*", "");
+                strRet = Regex.Replace(input, "[\\x00-\\x09\\x0B\\x0C\\x0E-\\x1F]*", "");
             }
             catch (Exception)
             {

@@ -148,10 +148,11 @@ namespace CalvaZa.Common
 		/// </summary>
 		public static System.DateTime ExecGetXmlModifiedTime(string FileName)
 		{
+			System.Data.SqlClient.SqlDataReader rd = null;
 			try
 			{
 				string strSQL="SELECT * From XmlFile WHERE FileName="+StrHelper.sfGetSqlString(FileName);
-				System.Data.SqlClient.SqlDataReader rd=SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"],System.Data.CommandType.Text,strSQL);
+				rd=SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"],System.Data.CommandType.Text,strSQL);
 				System.DateTime rTime=System.DateTime.Now;
 				if(rd.Read())
 				{
@@ -162,6 +163,7 @@ namespace CalvaZa.Common
 			}
 			catch(System.Exception e)
 			{
+				if (rd != null) rd.Close();
 				ErrorProcessor.sfWriteErrorLog(e,"");
 				return System.DateTime.Now;
 			}

@@ -7,8 +7,9 @@ namespace CalvaZa.Common
 	public sealed class mySecurity
 	{
 		#region 加密
-		private static byte[] Key={1,2,3,4,5,6,7,8,9,10,11,12,13,14,15,16};
-		private static byte[] IV={0,1,2,3,4,5,6,7};
+		// The key and IV come from the UdfConfig section (EncryptKey, EncryptIV, in Base64).
+		private static byte[] Key{get{return Convert.FromBase64String(AppConfig.UdfConfig["EncryptKey"]);}}
+		private static byte[] IV{get{return Convert.FromBase64String(AppConfig.UdfConfig["EncryptIV"]);}}
 		
 		public static string EncryptData(string originalStr)
 		{
@@ -120,6 +121,8 @@ namespace CalvaZa.Common
 			}
 			catch(System.Exception e)
 			{
+				// A failed lookup gives no level, which GetSecurityLevelName reads as "未知".
+				intReturn=-1;
 				ErrorProcessor.sfWriteErrorLog(e,"");
 			}
 			return intReturn;

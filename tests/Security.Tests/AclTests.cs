@@ -189,6 +189,8 @@ namespace Security.Tests
 			Assert.Equal(0, mySecurity.GetSecurityLevelCode("无此密级"));
 			Assert.Equal("绝密", mySecurity.GetSecurityLevelName("JM"));
 			Assert.Equal("内部", mySecurity.GetSecurityLevelName("内部"));
+			// A lookup that fails names no level, not the public one.
+			Site.WithSetting("ConnectionString", Site.Dead, () => Assert.Equal("未知", mySecurity.GetSecurityLevelName("JM")));
 		}
 	}
 }

@@ -27,11 +27,19 @@ namespace Security.Tests
 		[Fact]
 		public void TripleDesRoundTripsAndMd5IsHexOfUnicodeBytes()
 		{
+			Site.Start();
 			string secret = mySecurity.EncryptData("密码abc");
 			Assert.NotEqual("密码abc", secret);
 			Assert.Equal("密码abc", mySecurity.DecryptData(secret));
 			// MD5 of "a" in UTF-16LE (bytes 61 00).
 			Assert.Equal("4144e195f46de78a3623da7364d04f11", mySecurity.CalcMd5("a"));
+			// A site's own key gives other ciphertext, which it decrypts.
+			Site.WithSetting("EncryptKey", "ZGVmZ2hpamtsbW5vcHFyc3R1dnd4eXoh", () =>
+			{
+				string own = mySecurity.EncryptData("密码abc");
+				Assert.NotEqual(secret, own);
+				Assert.Equal("密码abc", mySecurity.DecryptData(own));
+			});
 		}
 
 		[Fact]
@@ -107,6 +115,7 @@ namespace Security.Tests
 			Assert.Equal("", StrHelper.sfGetStringArrayValue(new[] { "a" }, 3));
 			Assert.Equal("a\nb\rc", StrHelper.sfRegex2Xml("a\u0001\nb\t\rc"));
 			Assert.Equal("x", StrHelper.sfGetFieldValue((object)" x "));
+			Assert.Equal("", StrHelper.sfGetFieldValue(DBNull.Value));
 		}
 	}
 

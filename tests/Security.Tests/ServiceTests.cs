@@ -171,6 +171,7 @@ namespace Security.Tests
 			Assert.Equal("", parameters.WriteParameter(key, "二"));
 			Assert.Equal("二", parameters.ReadParameter(key));
 			Assert.Equal(1, Site.Scalar("SELECT COUNT(ID) FROM Parameter_udf WHERE ParaKey=@k", new SqlParameter("@k", key)));
+			Site.WithSetting("ConnectionString", Site.Dead, () => Assert.NotEqual("", parameters.WriteParameter(key, "三")));
 		}
 
 		[Fact]

@@ -45,6 +45,25 @@ namespace Security.Tests
 				new SqlParameter("@m", Catalog("Milins")), new SqlParameter("@v", verifyByCheckCode));
 		}
 
+		/// <summary>A connection string to a port where no server listens.</summary>
+		public static readonly string Dead = "Data Source=127.0.0.1,1;Initial Catalog=Security;User ID=sa;Password=x;Encrypt=false;Connect Timeout=1;Pooling=false";
+
+		/// <summary>The same database through a pool of three connections that waits one second.</summary>
+		public static string SmallPool(string connectionString)
+		{
+			return connectionString + ";Max Pool Size=3;Connect Timeout=1";
+		}
+
+		/// <summary>Runs the action with one UdfConfig setting as a site would have set it otherwise.</summary>
+		public static void WithSetting(string key, string value, Action action)
+		{
+			Start();
+			string old = AppConfig.UdfConfig[key];
+			AppConfig.UdfConfig[key] = value;
+			try { action(); }
+			finally { AppConfig.UdfConfig[key] = old; }
+		}
+
 		static int counter;
 		public static string Unique(string prefix)
 		{
