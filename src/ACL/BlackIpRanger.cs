@@ -114,10 +114,11 @@ namespace CalvaZa.ACL
 		{
 			
 			string sqlCmd;
+			SqlDataReader dr = null;
 			try
 			{
 				sqlCmd = "SELECT * FROM Acl_BlackList WHERE ID=" + pID;
-				SqlDataReader dr = SqlHelper.ExecuteReader(SiteInfo.dbConnection, CommandType.Text, sqlCmd);
+				dr = SqlHelper.ExecuteReader(SiteInfo.dbConnection, CommandType.Text, sqlCmd);
 				if (dr.Read())
 				{
 					
@@ -146,6 +147,7 @@ namespace CalvaZa.ACL
 			}
 			catch (Exception ex)
 			{
+				if (dr != null) dr.Close();
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}
 		}

@@ -49,6 +49,7 @@ namespace CalvaZa.Globals
         /// </summary>
         public static void Init()
 		{
+			System.Data.SqlClient.SqlDataReader dr = null;
 			try
 			{
                 producName = "军校数字图书馆网站框架";
@@ -64,7 +65,7 @@ namespace CalvaZa.Globals
                 siteTheme = "NormalThemes";
 
 				string strSQL = "SELECT * FROM Parameter_Site";
-				System.Data.SqlClient.SqlDataReader dr = CalvaZa.Common.SqlHelper.ExecuteReader(dbConnection, System.Data.CommandType.Text, strSQL);
+				dr = CalvaZa.Common.SqlHelper.ExecuteReader(dbConnection, System.Data.CommandType.Text, strSQL);
 				// Only the first row is read; any further rows are ignored.
 				if(dr.Read())
 				{
@@ -106,6 +107,7 @@ namespace CalvaZa.Globals
             }
 			catch(Exception ex)
 			{
+                if (dr != null) dr.Close();
                 CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(ex,"");
 			}
         }

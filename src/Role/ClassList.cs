@@ -88,6 +88,7 @@ namespace CalvaZa.Role
 		/// </summary>
 		public ClassList(int pID, string connectionString)
 		{
+			SqlDataReader dr = null;
 			try
 			{
                 l_ErrorInfo = "";
@@ -111,7 +112,7 @@ namespace CalvaZa.Role
 				if(pID>0)
 				{
 					string strSQL = "SELECT * FROM Role_Class WHERE ID=" + pID;
-					SqlDataReader dr = CalvaZa.Common.SqlHelper.ExecuteReader(connectionString,CommandType.Text,strSQL);
+					dr = CalvaZa.Common.SqlHelper.ExecuteReader(connectionString,CommandType.Text,strSQL);
 					if(dr.Read())
 					{
                         l_ID = pID;
@@ -129,6 +130,7 @@ namespace CalvaZa.Role
             }
 			catch(Exception ex)
 			{
+                if (dr != null) dr.Close();
                 l_ErrorInfo = ex.Message;
                 CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(ex,"");
             }

@@ -105,7 +105,7 @@ namespace CalvaZa.Role
 					objReader.Close();
 				}
 				//统计该机构的下级节点数目
-				SQLStr="SELECT COUNT(ID) FROM Role_Institution WHERE ParentID="+l_ID;
+				SQLStr="SELECT COUNT(ID) FROM Role_Institution WHERE ParentID="+pID;
 				System.Data.SqlClient.SqlDataReader objSubReader=SqlHelper.ExecuteReader(connectionString,System.Data.CommandType.Text,SQLStr);
 				objSubReader.Read();
 				l_ChildItems=(int)objSubReader[0];
@@ -206,10 +206,12 @@ namespace CalvaZa.Role
 
 				//删除本单位
 				SQLStr="DELETE FROM Role_Institution WHERE ID="+l_ID;
-				SqlHelper.ExecuteNonQuery(connectionString,System.Data.CommandType.Text,SQLStr);
-				//后续同级单位顺序数前移一位
-				SQLStr="UPDATE Role_Institution SET NodeIndex=NodeIndex-1 WHERE ParentID=@ParentID AND NodeIndex>@NodeIndex";
-				SqlHelper.ExecuteNonQuery(connectionString,System.Data.CommandType.Text,SQLStr,new SqlParameter("@ParentID",l_ParentID),new SqlParameter("@NodeIndex",l_NodeIndex));
+				//后续同级单位顺序数前移一位（仅当本单位确实被删除）
+				if(SqlHelper.ExecuteNonQuery(connectionString,System.Data.CommandType.Text,SQLStr)>0)
+				{
+					SQLStr="UPDATE Role_Institution SET NodeIndex=NodeIndex-1 WHERE ParentID=@ParentID AND NodeIndex>@NodeIndex";
+					SqlHelper.ExecuteNonQuery(connectionString,System.Data.CommandType.Text,SQLStr,new SqlParameter("@ParentID",l_ParentID),new SqlParameter("@NodeIndex",l_NodeIndex));
+				}
 
 				return true;
 			}
@@ -260,9 +262,7 @@ namespace CalvaZa.Role
 				catch(Exception e)
 				{
 					myTrans.Rollback();
-					// The error text comes from the Visual Basic Err object rather than from the
-					// caught exception.
-					l_ErrorInfo=Information.Err().Description;
+					l_ErrorInfo=e.Message;
 					ErrorProcessor.sfWriteErrorLog(e,"");
 				}
 				cnt.Close();
@@ -314,7 +314,7 @@ namespace CalvaZa.Role
 				catch(Exception e)
 				{
 					myTrans.Rollback();
-					l_ErrorInfo=Information.Err().Description;
+					l_ErrorInfo=e.Message;
 					ErrorProcessor.sfWriteErrorLog(e,"");
 				}
 				cnt.Close();

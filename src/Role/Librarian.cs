@@ -239,9 +239,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				// Err().Description comes from the VisualBasic runtime's error state, not from ex
-				// itself.
-				l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
+				l_ErrorInfo = ex.Message;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(ex,"");
 			}
 		}
@@ -276,9 +274,9 @@ namespace CalvaZa.Role
                     return blnSuccess;
                 }
 
-                // A new record has ID 0, so a user whose LibrarianID is 0 also passes this check
-                // and may insert.
-                if (objUser.PrivilegeGroup == 1 || objUser.LibrarianID == this.l_ID)
+                // Only group 1 may insert: a new record has ID 0, which no librarian's own ID
+                // matches.
+                if (objUser.PrivilegeGroup == 1 || (this.l_ID != 0 && objUser.LibrarianID == this.l_ID))
                 {
                     if (l_ID == 0)
                     {
@@ -324,7 +322,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-                l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
+                l_ErrorInfo = ex.Message;
                 CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(ex,"");
 			}
             return blnSuccess;
@@ -370,7 +368,7 @@ namespace CalvaZa.Role
                         // On failure the delete is rolled back and blnSuccess stays false; the
                         // connection is still closed below.
                         objTransaction.Rollback();
-                        l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
+                        l_ErrorInfo = e.Message;
                         CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(e, "");
                     }
                     objConnection.Close();
@@ -382,7 +380,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-                l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
+                l_ErrorInfo = ex.Message;
                 CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(ex,"");
 			}
             return blnSuccess;

@@ -152,6 +152,7 @@ namespace CalvaZa.Role
 		/// <param name="ID">用户组标识符，为0表示新建用户组。</param>		
 		public PrivilegeGroup(int ID)
 		{
+			SqlDataReader dr = null;
 			try 
 			{
 				l_ErrorInfo="";
@@ -171,7 +172,7 @@ namespace CalvaZa.Role
 				
 					string sqlText="SELECT * FROM Role_PrivilegeGroup WHERE ID="+ID;
 
-					SqlDataReader dr=SqlHelper.ExecuteReader(
+					dr=SqlHelper.ExecuteReader(
 						AppConfig.UdfConfig["ConnectionString"],CommandType.Text,sqlText);
 					
 					if ( dr.Read() )
@@ -195,7 +196,8 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				if (dr != null) dr.Close();
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}
@@ -321,7 +323,7 @@ namespace CalvaZa.Role
 
 						//将被删除的用户组内的未登记的用户账户
 
-						sqlText = "UPDATE Role_User SET PrivilegeGroup=1"
+						sqlText = "UPDATE Role_User SET PrivilegeGroup=3"
 							+ " WHERE LibrarianID=0 AND  ReaderID='' AND PrivilegeGroup="+l_ID;
 						cmd.CommandText=sqlText;
 						cmd.ExecuteNonQuery();
@@ -349,7 +351,7 @@ namespace CalvaZa.Role
 					{
 						tran.Rollback();
 
-						l_ErrorInfo=Information.Err().Description;
+						l_ErrorInfo=ex.Message;
 				
 						ErrorProcessor.sfWriteErrorLog(ex, "");
 					}
@@ -359,7 +361,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}			
@@ -392,7 +394,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}			
@@ -433,7 +435,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}			
@@ -461,7 +463,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}			
@@ -487,7 +489,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}			

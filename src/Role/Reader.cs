@@ -275,6 +275,7 @@ namespace CalvaZa.Role
             //输入：strReaderID：图书借阅者ID
             //输出：无
             //参数：无
+            SqlConnection objCon = null;
             try
             {
                 l_ErrorInfo = "";
@@ -303,7 +304,7 @@ namespace CalvaZa.Role
                     // Reads from the database named by MilinsConnectionString, not the UdfConfig
                     // connection used elsewhere in this namespace.
                     string strSql = "SELECT * FROM l_reader WHERE _读者条码=@ReaderID";
-                    SqlConnection objCon = new SqlConnection();
+                    objCon = new SqlConnection();
                     objCon.ConnectionString = CalvaZa.Globals.SiteInfo.MilinsConnectionString;
                     objCon.Open();
 
@@ -369,7 +370,8 @@ namespace CalvaZa.Role
             }
             catch (Exception ex)
             {
-                l_ErrorInfo = Information.Err().Description;
+                if (objCon != null) objCon.Close();
+                l_ErrorInfo = ex.Message;
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
         }

@@ -22,11 +22,12 @@ namespace CalvaZa.Role
         public static Collection GetPrivilegeGroups()
         {
             Collection _ObjValue = null;
+            SqlDataReader _objReader = null;
             try
             {
                 Collection _Group = new Collection();
                 string _strSql = "SELECT ID From Role_PrivilegeGroup";
-                SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
+                _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
                     PrivilegeGroup Group = new PrivilegeGroup((int)_objReader["ID"]);
@@ -43,6 +44,7 @@ namespace CalvaZa.Role
             }
             catch (Exception ex)
             {
+                if (_objReader != null) _objReader.Close();
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
 
@@ -56,11 +58,12 @@ namespace CalvaZa.Role
         public static Collection GetInstitutions()
         {
             Collection _ObjValue = null;
+            SqlDataReader _objReader = null;
             try
             {
                 Collection _Institutions = new Collection();
                 string _strSql = "SELECT [ID] From Role_Institution";
-                SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
+                _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
                     Institution Group = new Institution((int)_objReader["ID"], "");
@@ -74,6 +77,7 @@ namespace CalvaZa.Role
             }
             catch (Exception ex)
             {
+                if (_objReader != null) _objReader.Close();
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
 
@@ -87,11 +91,12 @@ namespace CalvaZa.Role
         public static Collection GetStaffs()
         {
             Collection _ObjValue = null;
+            SqlDataReader _objReader = null;
             try
             {
                 Collection _Staffs = new Collection();
                 string _strSql = "SELECT ID From Role_Staff";
-                SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
+                _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
                     Staff Group = new Staff((int)_objReader["ID"], "");
@@ -105,6 +110,7 @@ namespace CalvaZa.Role
             }
             catch (Exception ex)
             {
+                if (_objReader != null) _objReader.Close();
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
 

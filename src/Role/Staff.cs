@@ -164,9 +164,8 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				// ErrorInfo takes the VB Err description rather than ex.Message, and the exception
-				// is logged instead of rethrown.
-				l_ErrorInfo=Information.Err().Description;
+				// ErrorInfo takes ex.Message, and the exception is logged instead of rethrown.
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}
@@ -241,7 +240,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 
@@ -293,10 +292,10 @@ namespace CalvaZa.Role
 				}
 				catch (Exception ex)
 				{
-					// On this path the method returns before conn.Close below runs.
 					tran.Rollback();
+					conn.Close();
 
-					l_ErrorInfo=Information.Err().Description;
+					l_ErrorInfo=ex.Message;
 				
 					ErrorProcessor.sfWriteErrorLog(ex, "");
 
@@ -309,7 +308,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
-				l_ErrorInfo=Information.Err().Description;
+				l_ErrorInfo=ex.Message;
 				
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 

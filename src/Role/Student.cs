@@ -79,6 +79,7 @@ namespace CalvaZa.Role
 
         public Student(int pID, string connectionString)
 		{
+			SqlDataReader dr = null;
 			try
 			{
                 l_ErrorInfo = "";
@@ -100,7 +101,7 @@ namespace CalvaZa.Role
 				if(pID>0)
 				{
 					string strSQL = "SELECT * FROM Role_Student WHERE ID="+pID;
-					SqlDataReader dr = CalvaZa.Common.SqlHelper.ExecuteReader(connectionString,CommandType.Text,strSQL);
+					dr = CalvaZa.Common.SqlHelper.ExecuteReader(connectionString,CommandType.Text,strSQL);
 					if(dr.Read())
 					{
                         // ID is set only when a row is found, so a missing student leaves ID 0 and
@@ -120,6 +121,7 @@ namespace CalvaZa.Role
 			}
 			catch(Exception ex)
 			{
+                if (dr != null) dr.Close();
                 l_ErrorInfo = ex.Message;
                 CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(ex,"");
 			}		

@@ -418,7 +418,8 @@ namespace CalvaZa.Role
 			string sqlClause = "SELECT SUM(ServiceTime) FROM Log_VisitSite WHERE UserID=" + l_ID;
 			SqlDataReader tmpDataReader = SqlHelper.ExecuteReader(connectionString, CommandType.Text, sqlClause);
 			tmpDataReader.Read();
-			returnValue = Convert.ToInt32(tmpDataReader[0]);
+			// SUM over no visits is NULL: no time served.
+			returnValue = Information.IsDBNull(tmpDataReader[0]) ? 0 : Convert.ToInt32(tmpDataReader[0]);
 			tmpDataReader.Close();
 			return returnValue;
 		}
@@ -472,6 +473,7 @@ namespace CalvaZa.Role
 		// UserID:用户ID 为0时 初始化用户信息为匿名用户
 		public User(int _UserID, string connectionString)
 		{
+			SqlDataReader tmpDataReader = null;
 			try {
 				l_ErrorInfo = "";
 				if (connectionString == "") {
@@ -506,7 +508,7 @@ namespace CalvaZa.Role
 				l_ImportedUser = null;
 				if (_UserID != 0) {
 					string sqlClause = "SELECT * FROM Role_User WHERE ID=" + _UserID;
-					SqlDataReader tmpDataReader = SqlHelper.ExecuteReader(connectionString, CommandType.Text, sqlClause);
+					tmpDataReader = SqlHelper.ExecuteReader(connectionString, CommandType.Text, sqlClause);
 					if (tmpDataReader.Read()) {
 						l_ID = (int) (tmpDataReader["ID"]);
 						l_Account = tmpDataReader["Account"].ToString();
@@ -534,20 +536,22 @@ namespace CalvaZa.Role
 					tmpDataReader.Close();
 				}
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				if (tmpDataReader != null) tmpDataReader.Close();
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 			}
 		}
 		// pAccount:账户名
 		public User(string pAccount, bool blnNewByAccount, string connectionString)
 		{
+			SqlDataReader tmpDataReader = null;
 			try {
 				if (connectionString == "") {
 					connectionString = AppConfig.UdfConfig["ConnectionString"];
 				}
 
 				string sqlClause = "SELECT * FROM Role_User WHERE Account=" + StrHelper.sfGetSqlString(pAccount);
-				SqlDataReader tmpDataReader = SqlHelper.ExecuteReader(connectionString, CommandType.Text, sqlClause);
+				tmpDataReader = SqlHelper.ExecuteReader(connectionString, CommandType.Text, sqlClause);
 				if (tmpDataReader.Read()) {
 					l_ID = (int) (tmpDataReader["ID"]);
 					l_Account = tmpDataReader["Account"].ToString();
@@ -602,7 +606,8 @@ namespace CalvaZa.Role
 				l_IsSuperCertified = false;
 				l_ImportedUser = null;
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				if (tmpDataReader != null) tmpDataReader.Close();
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 			}
 		}
@@ -650,8 +655,7 @@ namespace CalvaZa.Role
 				Dt.Rows[0]["LibrarianID"] = l_LibrarianID;
 				Dt.Rows[0]["DemeritPoint"] = l_DemeritPoint;
 				Dt.Rows[0]["Contribute"] = l_Contribute;
-				Dt.Rows[0]["DemeritPoint"] = l_DemeritPoint;
-				Dt.Rows[0]["Contribute"] = l_Contribute;
+				Dt.Rows[0]["RegisterTime"] = l_RegisterTime;
 				Dt.Rows[0]["RegistIp"] = l_RegistIp;
 				Dt.Rows[0]["TipQuestion"] = l_TipQuestion;
 				Dt.Rows[0]["TipAnswer"] = l_TipAnswer;
@@ -659,7 +663,7 @@ namespace CalvaZa.Role
 				tmpDataAdapter.Update(Ds, "Role_User");
 				return true;
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 				return false;
 			}
@@ -688,7 +692,7 @@ namespace CalvaZa.Role
 					l_ExtreInfo.Add(key, value);
 				}
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 			}
 		}
@@ -703,6 +707,8 @@ namespace CalvaZa.Role
 				byte[] image = new byte[stream.Length];
 				stream.Position = 0;
 				stream.Read(image, 0, (int) stream.Length);
+				pic.Dispose();
+				stream.Close();
 				if (connectionString == "") {
 					connectionString = AppConfig.UdfConfig["ConnectionString"];
 				}
@@ -718,7 +724,7 @@ namespace CalvaZa.Role
 				tmpDataAdapter.Update(Ds, "Role_User");
 				return true;
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 				return false;
 			}
@@ -737,7 +743,7 @@ namespace CalvaZa.Role
 				tmpDataReader.Close();
 				return returnValue;
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 				return null;
 			}
@@ -793,7 +799,7 @@ namespace CalvaZa.Role
 					}
 				}
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 			}
 			return blnSuccess;
@@ -886,12 +892,12 @@ namespace CalvaZa.Role
 					blnSuccess = true;
 				} catch (Exception Ex) {
 					tmpSqlTransaction.Rollback();
-					l_ErrorInfo = Information.Err().Description;
+					l_ErrorInfo = Ex.Message;
 					ErrorProcessor.sfWriteErrorLog(Ex, "");
 				}
 				tmpConnection.Close();
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 			}
 			return blnSuccess;
@@ -918,8 +924,8 @@ namespace CalvaZa.Role
 							if (tmpReader.CheckCode == pCheckCode) {
 								l_ReaderID = pReaderID;
 								l_Name = pName;
-								this.Save(connectionString);
-								blnSuccess = true;
+								if (this.Save(connectionString))
+									blnSuccess = true;
 							} else {
 								l_ErrorInfo = "您所提供的校验码与借书证上的校验码不符，升级操作被拒绝。";
 							}
@@ -927,8 +933,8 @@ namespace CalvaZa.Role
 							if (tmpReader.Name == pName) {
 								l_ReaderID = pReaderID;
 								l_Name = pName;
-								this.Save(connectionString);
-								blnSuccess = true;
+								if (this.Save(connectionString))
+									blnSuccess = true;
 							} else {
 								l_ErrorInfo = "您所提供的借书证号与读者姓名不匹配，升级操作被拒绝。";
 							}
@@ -958,7 +964,7 @@ namespace CalvaZa.Role
 					l_ErrorInfo = "您所提供的答案不正确，重置密码失败！";
 				}
 			} catch (Exception Ex) {
-				l_ErrorInfo = Information.Err().Description;
+				l_ErrorInfo = Ex.Message;
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
 			}
 			return blnSuccess;
@@ -994,6 +1000,8 @@ namespace CalvaZa.Role
 						tmpDataAdapter.Update(tmpTable);
 					} catch (Exception Ex) {
 						ErrorProcessor.sfWriteErrorLog(Ex, "");
+						tmpConnection.Close();
+						return blnSuccess;
 					}
 					tmpConnection.Close();
 				}

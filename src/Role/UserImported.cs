@@ -63,11 +63,12 @@ namespace CalvaZa.Role
 		/// <param name="userID">userID</param>
 		public UserImported(int userID)
 		{
+			SqlDataReader sdrUserInfo = null;
 			try
 			{
 				string strSqlString = "SELECT * FROM workUser WHERE userID=" + userID;
 
-				SqlDataReader sdrUserInfo = SqlHelper.ExecuteReader(AppConfig.UdfConfig["Jx001ConnectionString"], System.Data.CommandType.Text, strSqlString);
+				sdrUserInfo = SqlHelper.ExecuteReader(AppConfig.UdfConfig["Jx001ConnectionString"], System.Data.CommandType.Text, strSqlString);
 				// Only the first matching row is used; a duplicate userName returns whichever row
 				// the server yields first.
 				if(sdrUserInfo.Read())
@@ -107,11 +108,11 @@ namespace CalvaZa.Role
                     l_regTime = DateTime.Now;
                     l_regIP = "";
 				}
-				// The reader is closed only on the normal path.
 				sdrUserInfo.Close();
 			}
 			catch (Exception e)
 			{
+				if (sdrUserInfo != null) sdrUserInfo.Close();
 				// Errors are logged and swallowed, so construction always succeeds; fields set
 				// before the failure keep their values and the rest stay null or zero.
 				ErrorProcessor.sfWriteErrorLog(e,"");
@@ -120,13 +121,14 @@ namespace CalvaZa.Role
 
 		public UserImported(string UserName)
 		{
+			SqlDataReader sdrUserInfo = null;
 			try
 			{
 				// The name goes through sfGetSqlString before being appended, while the id
 				// constructor appends the int directly.
 				string strSqlString = "SELECT * FROM workUser WHERE userName=" + StrHelper.sfGetSqlString(UserName);
 
-				SqlDataReader sdrUserInfo = SqlHelper.ExecuteReader(AppConfig.UdfConfig["Jx001ConnectionString"], System.Data.CommandType.Text, strSqlString);
+				sdrUserInfo = SqlHelper.ExecuteReader(AppConfig.UdfConfig["Jx001ConnectionString"], System.Data.CommandType.Text, strSqlString);
 				if(sdrUserInfo.Read())
 				{
                     l_userID = (int)sdrUserInfo["userID"];
@@ -161,6 +163,7 @@ namespace CalvaZa.Role
 			}
 			catch (Exception e)
 			{
+				if (sdrUserInfo != null) sdrUserInfo.Close();
 				ErrorProcessor.sfWriteErrorLog(e,"");
 			}
 		}

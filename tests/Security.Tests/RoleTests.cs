@@ -61,7 +61,7 @@ namespace Security.Tests
 
 			Assert.True(group.Delete());
 			Assert.False(RolesManager.HasPrivilegeGroup(group.ID));
-			Assert.Equal(1, new User(plain.UserID, "").PrivilegeGroup);
+			Assert.Equal(3, new User(plain.UserID, "").PrivilegeGroup);
 			Assert.Equal(2, new User(reader.UserID, "").PrivilegeGroup);
 			Assert.Equal(1, new User(librarian.UserID, "").PrivilegeGroup);
 			Assert.Equal(3, Site.Scalar("SELECT PrivilegeGroup FROM Role_User_Imported WHERE userID=8"));
@@ -100,6 +100,7 @@ namespace Security.Tests
 			Assert.True(staff.Delete(""));
 			Assert.Equal(0, new Librarian(librarian, "").StaffID);
 			Assert.Equal(SysInfos.Error_Staff_NotExist, new Staff(staff.ID, "").ErrorInfo);
+			Assert.NotEqual("", new Staff(staff.ID, Site.Dead).ErrorInfo);
 		}
 
 		[Fact]
@@ -190,6 +191,9 @@ namespace Security.Tests
 			Assert.Equal(1, IndexOf(a));
 			Assert.Equal(2, IndexOf(c));
 
+			// A unit that is gone deletes nothing: not the top-level units, nor their order.
+			Assert.True(new Institution(leaf.ID + 100000, "").Delete(""));
+			Assert.Equal(1, IndexOf(root));
 			Assert.True(new Institution(root.ID, "").Delete(""));
 			foreach (Institution unit in new[] { root, a, b, c, leaf }) Assert.False(RolesManager.HasInstitution(unit.ID));
 		}
@@ -302,6 +306,15 @@ namespace Security.Tests
 			Assert.True(RolesManager.HasUser(user.Account));
 			Assert.True(RolesManager.HasUser(user.Account.ToUpperInvariant()));
 			Assert.False(RolesManager.HasUser(Site.Unique("none")));
+			// Two units of one title fail the list, and each failure gives its connection back.
+			string title = Site.Unique("同名");
+			Site.Exec("INSERT INTO Role_Institution(ParentID,Title) VALUES(-1,@t),(-1,@t)", new SqlParameter("@t", title));
+			Site.WithSetting("ConnectionString", Site.SmallPool(Site.Db), () =>
+			{
+				for (int i = 0; i < 4; i++) Assert.Null(RolesManager.GetInstitutions());
+				Assert.True(RolesManager.HasStaff(staff.ID));
+			});
+			Site.Exec("DELETE FROM Role_Institution WHERE Title=@t", new SqlParameter("@t", title));
 		}
 
 		[Fact]

@@ -198,6 +198,7 @@ namespace Security.Tests
 			}
 			Assert.Equal(2, user.VisitTimes(""));
 			Assert.Equal(6, user.ServiceTime(""));
+			Assert.Equal(0, Site.NewUser().ServiceTime(""));
 		}
 
 		[Fact]
@@ -218,6 +219,14 @@ namespace Security.Tests
 			Assert.Equal("教务处", imported.deptName);
 			Assert.Equal(id, new UserImported(name).userID);
 			Assert.Equal(0, new UserImported(Site.Unique("none")).userID);
+			// Rows without regTime fail their loads, and each load gives its connection back.
+			SqlHelper.ExecuteNonQuery(jx, System.Data.CommandType.Text, "INSERT INTO workUser(userID,userName,regTime) VALUES(@u,@n,NULL)",
+				new SqlParameter("@u", id + 1), new SqlParameter("@n", name + "x"));
+			Site.WithSetting("Jx001ConnectionString", Site.SmallPool(jx), () =>
+			{
+				for (int i = 0; i < 3; i++) { new UserImported(id + 1); new UserImported(name + "x"); }
+				Assert.Equal(name, new UserImported(id).userName);
+			});
 
 			User user = Site.NewUser();
 			user.ImportedUser = imported;
