@@ -122,14 +122,14 @@ namespace CalvaZa.ACL
 				if (dr.Read())
 				{
 					
-					l_ID = pID;
 					l_HeaderIp = dr["HeaderIp"].ToString();
 					// These casts need bigint columns. An int or NULL value throws, and the error
-					// is only logged.
+					// is only logged; ID is set last, so a failed load keeps ID 0.
 					l_HeaderIpNum = (long) dr["HeaderIpNum"];
 					l_TailIp = dr["TailIp"].ToString();
 					l_TailIpNum = (long) dr["TailIpNum"];
 					l_UnlockTime = (DateTime) dr["UnlockTime"];
+					l_ID = pID;
 				}
 				else
 				{

@@ -56,8 +56,8 @@ namespace CalvaZa.Common
 						string strTxt=System.DateTime.Now.ToString()+" 错误源："+objEx.StackTrace;
 						strTxt=strTxt+" 异常信息："+objEx.Message;
 						if(StrUserDefineError!="") strTxt=strTxt+" 自定义错误描述："+StrUserDefineError;
-						sw.WriteLine(strTxt);
-						sw.Close();
+						try { sw.WriteLine(strTxt); }
+						finally { sw.Close(); }
 					}
 				}
 			}

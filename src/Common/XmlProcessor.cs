@@ -176,7 +176,9 @@ namespace CalvaZa.Common
 			{
 				string strSQL=null;
 				string strXmlTemp=XmlProcessor.ExecReadXmlFromDatabase(FileName);
-				if(strXmlTemp=="")
+				// Empty content is not a missing row: insert only when no row has the name.
+				if(strXmlTemp=="" && SqlHelper.ExecuteDataset(AppConfig.UdfConfig["ConnectionString"],System.Data.CommandType.Text,
+					"SELECT FileName FROM XmlFile WHERE FileName=@FileName",new System.Data.SqlClient.SqlParameter("@FileName",FileName)).Tables[0].Rows.Count==0)
 				{
 					strSQL="INSERT INTO XmlFile(FileName) VALUES("+StrHelper.sfGetSqlString(FileName)+")";
 					SqlHelper.ExecuteNonQuery(AppConfig.UdfConfig["ConnectionString"],System.Data.CommandType.Text,strSQL);

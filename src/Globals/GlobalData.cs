@@ -268,15 +268,21 @@ namespace CalvaZa.Globals
             //'获取数据源项
             string _strSql = "SELECT ID,Title FROM Element ORDER BY ID";
             SqlDataReader _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
-            while (_objReader.Read())
+            try
             {
-                // Add throws if an Element ID equals a built-in key. Nothing here catches it, so
-                // it reaches the GlobalData constructor.
-                _Element_Tag.Add((int)_objReader[0], "udfe_" + _objReader[0].ToString());
-                _Element_Table.Add((int)_objReader[0], "Element_Udf_" + _objReader[0].ToString());
-                _Element_Caption.Add((int)_objReader[0], _objReader[1].ToString());
+                while (_objReader.Read())
+                {
+                    // Add throws if an Element ID equals a built-in key. Nothing here catches it, so
+                    // it reaches the GlobalData constructor, after the reader is closed.
+                    _Element_Tag.Add((int)_objReader[0], "udfe_" + _objReader[0].ToString());
+                    _Element_Table.Add((int)_objReader[0], "Element_Udf_" + _objReader[0].ToString());
+                    _Element_Caption.Add((int)_objReader[0], _objReader[1].ToString());
+                }
             }
-            _objReader.Close();
+            finally
+            {
+                _objReader.Close();
+            }
         }
     }
 }

@@ -265,7 +265,10 @@ namespace CalvaZa.Role
 					l_ErrorInfo=e.Message;
 					ErrorProcessor.sfWriteErrorLog(e,"");
 				}
-				cnt.Close();
+				finally
+				{
+					cnt.Close();
+				}
 			}
 			else
 			{
@@ -317,7 +320,10 @@ namespace CalvaZa.Role
 					l_ErrorInfo=e.Message;
 					ErrorProcessor.sfWriteErrorLog(e,"");
 				}
-				cnt.Close();
+				finally
+				{
+					cnt.Close();
+				}
 			}
 			else
 			{

@@ -113,8 +113,9 @@ namespace CalvaZa.Role
 			catch (Exception e)
 			{
 				if (sdrUserInfo != null) sdrUserInfo.Close();
-				// Errors are logged and swallowed, so construction always succeeds; fields set
-				// before the failure keep their values and the rest stay null or zero.
+				// Errors are logged and swallowed, so construction always succeeds; userID goes
+				// back to 0, as for a missing user, so the caller can tell that the load failed.
+				l_userID = 0;
 				ErrorProcessor.sfWriteErrorLog(e,"");
 			}
 		}
@@ -164,6 +165,7 @@ namespace CalvaZa.Role
 			catch (Exception e)
 			{
 				if (sdrUserInfo != null) sdrUserInfo.Close();
+				l_userID = 0;
 				ErrorProcessor.sfWriteErrorLog(e,"");
 			}
 		}
