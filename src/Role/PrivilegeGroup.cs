@@ -413,11 +413,15 @@ namespace CalvaZa.Role
 
 			try 
 			{
-				// A user with an empty ReaderID goes back to group 1 and any other user to group
-				// 2, the same defaults Delete uses.
-				if ( objUser.ReaderID == "" )
+				// A librarian goes back to group 1, a user with an empty ReaderID to group 3 and
+				// any other user to group 2, the same defaults Delete uses.
+				if ( objUser.LibrarianID > 0 )
 				{
 					objUser.PrivilegeGroup=1;
+				}
+				else if ( objUser.ReaderID == "" )
+				{
+					objUser.PrivilegeGroup=3;
 				}
 				else
 				{

@@ -40,7 +40,7 @@ namespace Security.Tests
 			Site.Exec("INSERT INTO Role_User_Imported(userID,userName,PrivilegeGroup) VALUES(7,'imp',@g)", new SqlParameter("@g", group.ID));
 			Assert.Single(group.GetImportedUsersTable().Rows);
 			Assert.True(group.RemoveUser(user));
-			Assert.Equal(1, new User(user.UserID, "").PrivilegeGroup);
+			Assert.Equal(3, new User(user.UserID, "").PrivilegeGroup);
 		}
 
 		[Fact]
