@@ -274,8 +274,8 @@ namespace CalvaZa.Globals
                 {
                     // Add throws if an Element ID equals a built-in key. Nothing here catches it, so
                     // it reaches the GlobalData constructor, after the reader is closed.
-                    _Element_Tag.Add((int)_objReader[0], "udfe_" + _objReader[0].ToString());
-                    _Element_Table.Add((int)_objReader[0], "Element_Udf_" + _objReader[0].ToString());
+                    _Element_Tag.Add((int)_objReader[0], SysInfos.Key_Udf_Element_Prefix + _objReader[0].ToString());
+                    _Element_Table.Add((int)_objReader[0], SysInfos.Key_Udf_Element_Table_Prefix + _objReader[0].ToString());
                     _Element_Caption.Add((int)_objReader[0], _objReader[1].ToString());
                 }
             }

@@ -232,7 +232,7 @@ namespace CalvaZa.Role
 					}
 					else
 					{
-                        l_ErrorInfo = "馆员帐号不存在";
+                        l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Librarian_InvalidAccount;
                     }
 					dr.Close();				
                 }
@@ -263,14 +263,14 @@ namespace CalvaZa.Role
                 User _user = new User(l_UserID, connectionString);
                 if (_user.ID == 0)
                 {
-                    l_ErrorInfo = "请指定馆员的用户身份再执行保存操作";
+                    l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Librarian_InvalidUserID;
                     return blnSuccess;
                 }
 
                 Staff _staff = new Staff(l_StaffID, connectionString);
                 if (_staff.ID == 0)
                 {
-                    l_ErrorInfo = "请指定馆员的部门再执行保存操作";
+                    l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Librarian_InvalidStaffID;
                     return blnSuccess;
                 }
 
@@ -317,7 +317,7 @@ namespace CalvaZa.Role
                 }
                 else
 				{
-					l_ErrorInfo = "您无权修改此馆员的信息";
+					l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Librarian_UpdateDenied;
 				}
 			}
 			catch(Exception ex)
@@ -375,7 +375,7 @@ namespace CalvaZa.Role
                 }
                 else
 				{
-					l_ErrorInfo = "您无权注销此馆员的帐号";
+					l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Librarian_DeleteDenied;
 				}
 			}
 			catch(Exception ex)

@@ -189,7 +189,7 @@ namespace CalvaZa.Role
 					}
 					else
 					{
-						l_ErrorInfo="标识符指定的用户组不存在";
+						l_ErrorInfo=SysInfos.Error_PrivilegeGroup_NotExist;
 					}
 					dr.Close();
 				}
@@ -290,7 +290,7 @@ namespace CalvaZa.Role
 				// without touching the database.
 				if ( l_BuiltIn )
 				{
-					l_ErrorInfo = "禁止删除系统内建用户组";
+					l_ErrorInfo = SysInfos.Error_PrivilegeGroup_DeteleBuiltInGroup;
 				}
 				else
 				{

@@ -157,7 +157,7 @@ namespace CalvaZa.Role
 					}
 					else
 					{
-						l_ErrorInfo="指定的部门不存在";
+						l_ErrorInfo=SysInfos.Error_Staff_NotExist;
 					}
 					dr.Close();
 				}

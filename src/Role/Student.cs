@@ -144,12 +144,12 @@ namespace CalvaZa.Role
 
                 if (new User(l_UserID, connectionString).ID == 0)
                 {
-                    this.l_ErrorInfo = "请指定学生的用户身份再执行保存操作";
+                    this.l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Student_InvalidUserID;
                     return false;
                 }
                 if (new ClassList(l_ClassID, connectionString).ID == 0)
                 {
-                    this.l_ErrorInfo = "请指定学生的所属班级再执行保存操作";
+                    this.l_ErrorInfo = CalvaZa.Common.SysInfos.Error_Student_InvalidInstitutionID;
                     return false;
                 }
 

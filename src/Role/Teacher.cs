@@ -108,7 +108,7 @@ namespace CalvaZa.Role
 				// check leaves the table untouched.
 				if(tmpUser.ID==0)
 				{
-					l_ErrorInfo="请指定老师的用户身份再执行保存操作";
+					l_ErrorInfo=SysInfos.Error_Techer_InvalidUserID;
 					return false;
 				}
 	
@@ -116,7 +116,7 @@ namespace CalvaZa.Role
 				Institution tmpInstitution=new Institution(l_InstitutionID,connectionString);
 				if(tmpInstitution.ID==0)
 				{
-					l_ErrorInfo="请指定老师的所属机构再执行保存操作";
+					l_ErrorInfo=SysInfos.Error_Teacher_InvalidInstitutionID;
 					return false;
 				}
 

@@ -455,7 +455,7 @@ namespace CalvaZa.Role
 			try {
 				if (!(_extreInfo == null) && _extreInfo.Count > 0) {
 					XmlDocument objDoc = new XmlDocument();
-					objDoc.LoadXml("<?xml version=\"1.0\" encoding=\"gb2312\"?><Record></Record>");
+					objDoc.LoadXml(SysInfos.Empty_Xml_Record);
 					XmlElement rootNode = objDoc.DocumentElement;
 					foreach (System.Collections.Generic.KeyValuePair<string, string> tmpItem in _extreInfo) {
 						XmlElement tmpNode = objDoc.CreateElement(tmpItem.Key);
@@ -621,7 +621,7 @@ namespace CalvaZa.Role
 				if (l_ID == 0) {
 					User tmpUser = new User(l_Account, true, connectionString);
 					if (tmpUser.UserID != 0) {
-						l_ErrorInfo = "用户帐号已经存在，添加操作被终止";
+						l_ErrorInfo = SysInfos.Error_User_AccountHasExist;
 						return false;
 					}
 					sqlClause = "INSERT INTO Role_User(Account) VALUES(" + StrHelper.sfGetSqlString(l_Account) + "); SELECT CAST(@@IDENTITY AS int)";
@@ -760,11 +760,11 @@ namespace CalvaZa.Role
 				//检查用户IP是否被列入黑名单
 				l_IsDeniedIP = ACL.ACL2SiteCheckor.CheckCustomerInBlackIp(pIp);
 				if (l_IsDeniedIP) {
-					l_ErrorInfo = "用户IP已被列入黑名单，拒绝访问！";
+					l_ErrorInfo = SysInfos.Error_User_IpInBlackList;
 				} else {
 					User tmpUser = new User(pAccount, true, "");
 					if (tmpUser.Account == "") {
-						l_ErrorInfo = "用户帐号不存在，登录失败";
+						l_ErrorInfo = SysInfos.Error_User_InvalidAccount;
 					} else {
 						if (tmpUser.Password == mySecurity.EncryptData(pPassword)) {
 							l_ID = tmpUser.ID;
@@ -794,7 +794,7 @@ namespace CalvaZa.Role
 							SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, sqlClause);
 							blnSuccess = true;
 						} else {
-							l_ErrorInfo = "密码错误，登录失败";
+							l_ErrorInfo = SysInfos.Error_User_ErrorPassword;
 						}
 					}
 				}
@@ -861,10 +861,10 @@ namespace CalvaZa.Role
 					if (this.Save(connectionString)) {
 						blnSuccess = true;
 					} else {
-						l_ErrorInfo = "用户信息无法保存,注册失败\r\n" + l_ErrorInfo;
+						l_ErrorInfo = SysInfos.Error_User_FailToSave + "\r\n" + l_ErrorInfo;
 					}
 				} else {
-					l_ErrorInfo = "用户帐号已经存在，添加操作被终止";
+					l_ErrorInfo = SysInfos.Error_User_AccountHasExist;
 				}
 			} catch (Exception Ex) {
 				ErrorProcessor.sfWriteErrorLog(Ex, "");
@@ -914,11 +914,11 @@ namespace CalvaZa.Role
 				bool blnFound = tmpDataReader.Read();
 				tmpDataReader.Close();
 				if (blnFound) {
-					l_ErrorInfo = "您所指定的借书证号已经被其他用户使用，升级失败，如果是其他用户冒用您的借书证号，请及时向管理员举报。";
+					l_ErrorInfo = SysInfos.Error_User_FailToUpgradeForUsedReaderID;
 				} else {
 					Reader tmpReader = new Reader(pReaderID);
 					if (tmpReader.ReaderID == "") {
-						l_ErrorInfo = "您所提供的借书证号并不存在，升级操作被拒绝。";
+						l_ErrorInfo = SysInfos.Error_User_UnvalidReaderID;
 					} else {
 						if (CalvaZa.Globals.SiteInfo.blnVerifyReaderByCheckCode) {
 							if (tmpReader.CheckCode == pCheckCode) {
@@ -927,7 +927,7 @@ namespace CalvaZa.Role
 								if (this.Save(connectionString))
 									blnSuccess = true;
 							} else {
-								l_ErrorInfo = "您所提供的校验码与借书证上的校验码不符，升级操作被拒绝。";
+								l_ErrorInfo = SysInfos.Error_User_FailToUpgradeForErrorCheckCode;
 							}
 						} else {
 							if (tmpReader.Name == pName) {
@@ -936,7 +936,7 @@ namespace CalvaZa.Role
 								if (this.Save(connectionString))
 									blnSuccess = true;
 							} else {
-								l_ErrorInfo = "您所提供的借书证号与读者姓名不匹配，升级操作被拒绝。";
+								l_ErrorInfo = SysInfos.Error_User_FailToUpgradeForUsedReaderName;
 							}
 						}
 					}
@@ -958,10 +958,10 @@ namespace CalvaZa.Role
 					if (this.Save(connectionString)) {
 						blnSuccess = true;
 					} else {
-						l_ErrorInfo = "系统错误，无法将密码修改为abcd";
+						l_ErrorInfo = SysInfos.Error_User_FailToResetPwdForUnableSave;
 					}
 				} else {
-					l_ErrorInfo = "您所提供的答案不正确，重置密码失败！";
+					l_ErrorInfo = SysInfos.Error_User_FailToResetPwdForErrorTipAnswer;
 				}
 			} catch (Exception Ex) {
 				l_ErrorInfo = Ex.Message;
