@@ -157,7 +157,7 @@ namespace CalvaZa.ACL
 		public bool Save()
 		{
 			
-			bool functionReturnValue = false;
+			bool returnValue = false;
 			
 			SqlDataReader dr;
 			
@@ -194,14 +194,14 @@ namespace CalvaZa.ACL
 				r["UnlockTime"] = l_UnlockTime;
 				adpt.Update(dt);
 				
-				functionReturnValue = true;
+				returnValue = true;
 			}
 			catch (Exception ex)
 			{
 				ErrorProcessor.sfWriteErrorLog(ex, "");
 			}
 			
-			return functionReturnValue;
+			return returnValue;
 		}
 		#endregion
 		#region 删除数据

@@ -236,11 +236,11 @@ namespace CalvaZa.Role
 			if(l_NodeIndex>1)
 			{
 				//开启本地事务
-				SqlConnection cnt=new SqlConnection(connectionString);
-				cnt.Open();
-				SqlCommand myCommand=cnt.CreateCommand();
-				SqlTransaction myTrans=cnt.BeginTransaction();
-				myCommand.Connection=cnt;
+				SqlConnection conn=new SqlConnection(connectionString);
+				conn.Open();
+				SqlCommand myCommand=conn.CreateCommand();
+				SqlTransaction myTrans=conn.BeginTransaction();
+				myCommand.Connection=conn;
 				myCommand.Transaction=myTrans;
 				try
 				{
@@ -267,7 +267,7 @@ namespace CalvaZa.Role
 				}
 				finally
 				{
-					cnt.Close();
+					conn.Close();
 				}
 			}
 			else
@@ -292,11 +292,11 @@ namespace CalvaZa.Role
 			if(l_NodeIndex<insParent.ChildItems)
 			{
 				//开启本地事务
-				SqlConnection cnt=new SqlConnection(connectionString);
-				cnt.Open();
-				SqlCommand myCommand=cnt.CreateCommand();
-				SqlTransaction myTrans=cnt.BeginTransaction();
-				myCommand.Connection=cnt;
+				SqlConnection conn=new SqlConnection(connectionString);
+				conn.Open();
+				SqlCommand myCommand=conn.CreateCommand();
+				SqlTransaction myTrans=conn.BeginTransaction();
+				myCommand.Connection=conn;
 				myCommand.Transaction=myTrans;
 				try
 				{
@@ -322,7 +322,7 @@ namespace CalvaZa.Role
 				}
 				finally
 				{
-					cnt.Close();
+					conn.Close();
 				}
 			}
 			else

@@ -66,10 +66,10 @@ namespace CalvaZa.Role
                 _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
-                    Institution Group = new Institution((int)_objReader["ID"], "");
-                    if (Group.ID > 0)
+                    Institution objInstitution = new Institution((int)_objReader["ID"], "");
+                    if (objInstitution.ID > 0)
                     {
-                        _Institutions.Add(Group, Group.Title);
+                        _Institutions.Add(objInstitution, objInstitution.Title);
                     }
                 }
                 _objReader.Close();
@@ -99,10 +99,10 @@ namespace CalvaZa.Role
                 _objReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], System.Data.CommandType.Text, _strSql);
                 while (_objReader.Read())
                 {
-                    Staff Group = new Staff((int)_objReader["ID"], "");
-                    if (Group.ID > 0)
+                    Staff objStaff = new Staff((int)_objReader["ID"], "");
+                    if (objStaff.ID > 0)
                     {
-                        _Staffs.Add(Group, Group.StaffName);
+                        _Staffs.Add(objStaff, objStaff.StaffName);
                     }
                 }
                 _objReader.Close();
