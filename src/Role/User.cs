@@ -700,7 +700,7 @@ namespace CalvaZa.Role
 		{
 			try {
 				int newHeight = imageHeight;
-				int newWidth = Convert.ToInt32(objImage.Width * newHeight / objImage.Height);
+				int newWidth = objImage.Width * newHeight / objImage.Height;
 				System.Drawing.Bitmap pic = new System.Drawing.Bitmap(objImage, newWidth, newHeight);
 				MemoryStream stream = new MemoryStream();
 				pic.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
