@@ -101,12 +101,19 @@ namespace Security.Tests
 			catch (Exception e) { return e; }
 		}
 
+		/// <summary>The log file decoded in one piece: Mono's GB18030 decoder loses a character
+		/// split across StreamReader's buffer, so File.ReadAllText may miss a line that is there.</summary>
+		static string LogText()
+		{
+			return Encoding.GetEncoding("GB18030").GetString(File.ReadAllBytes(Site.LogFile));
+		}
+
 		[Fact]
 		public void ErrorsGoToTheLogFileOrToTheTableWhichIsCleared()
 		{
 			Site.Start();
 			ErrorProcessor.sfWriteErrorLog(Thrown("磁盘已满"), "自定义");
-			string text = File.ReadAllText(Site.LogFile, Encoding.GetEncoding("GB18030"));
+			string text = LogText();
 			Assert.Contains("异常信息：磁盘已满 自定义错误描述：自定义", text);
 
 			ErrorProcessor.sqlConnectionString = Site.Db;
@@ -142,7 +149,7 @@ namespace Security.Tests
 			ErrorProcessor.blnWriteLogToDB = true;
 			ErrorProcessor.sfWriteErrorLog(Thrown("无法写入"), "");
 			Assert.False(ErrorProcessor.blnWriteLogToDB);
-			Assert.Contains("NoSuchCatalog", File.ReadAllText(Site.LogFile, Encoding.GetEncoding("GB18030")));
+			Assert.Contains("NoSuchCatalog", LogText());
 		}
 
 		[Fact]
